@@ -54,9 +54,9 @@ namespace Bindings_NAN_RTLSDRLIB
         [DllImport(c_strInterfaceDLL, CharSet = CharSet.Ansi)]
         public static extern uint nanrtl_StopDaqThread();
 
-        // uint32_t nanrtl_StartDaqThread(const int32_t iScanMode, const int32_t iStartFreqMHz, const int32_t iEndFreqMHz, const int32_t iStepHZ, const int32_t iGain, const int32_t iIntervalSec, const int32_t iSingleScan);
+        // uint32_t nanrtl_StartDaqThread(const int32_t gain_index, const int32_t start_mhz, const int32_t stop_mhz, const int32_t tune_step_hz, const int32_t real_time_persistence_time_ms, const int32_t real_time_persistence_alpha, const int32_t dc_suppress);
         [DllImport(c_strInterfaceDLL, CharSet = CharSet.Ansi)]
-        public static extern uint nanrtl_StartDaqThread(int iScanMode, int iStartFreqMHz, int iEndFreqMHz, int iStepHZ, int iGain, int iIntervalSec, int iSingleScan);
+        public static extern uint nanrtl_StartDaqThread(int gain_index, int start_mhz, int stop_mhz, int tune_step_hz, int real_time_persistence_time_ms, int real_time_persistence_alpha, int dc_suppress);
 
         // uint32_t nanrtl_GetScanData(int64_t ai64FreqsHz[], int32_t aiSignalStrengthsDbm[], const uint32_t uiMaxSize);
         [DllImport(c_strInterfaceDLL, CharSet = CharSet.Ansi)]

@@ -675,7 +675,7 @@ namespace Bindings_NAN_RTLSDRLIB
                     // 1. Record the amount of the gap HZ per bucket
                     iNumberNotable++;
 
-                    for (int jj = (ii + 1); jj < (iNBuckets - 1); jj++)
+                    for (int jj = (ii + 1); jj < iNBuckets; jj++)
                     {
                         ai64FreqsHz[jj] = ai64FreqsHz[jj] - i64GapHz;
                     }
