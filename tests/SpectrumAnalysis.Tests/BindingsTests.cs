@@ -4,11 +4,7 @@ using Xunit;
 
 namespace SpectrumAnalysis.Tests
 {
-    /// <summary>
-    /// The bindings keep their sweep state in statics, so everything that touches it runs in one
-    /// collection.
-    /// </summary>
-    [Collection(RtlSdrState.Name)]
+    [Collection(SharedState.Name)]
     public class BindingsTests
     {
         [Fact]
@@ -158,11 +154,5 @@ namespace SpectrumAnalysis.Tests
             Assert.Equal(new[] { -90, -89, -88 }, DeviceRTLSDR.SimpleBucketResults_Current.SignalStrengths_dBm);
             Assert.False(WorkerThread.DoFullSpectrum(0, false));
         }
-    }
-
-    [CollectionDefinition(Name)]
-    public class RtlSdrState
-    {
-        public const string Name = "RTL-SDR native state";
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SpectrumAnalysis.Devices.Settings;
 using System.Text.Json.Serialization;
 
 namespace SpectrumAnalysis.Devices.Demo

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading.Channels;
 using SpectrumAnalysis.Core.Data;
-using SpectrumAnalysis.Devices.Settings;
 
 /// <summary>
 /// Device type codes; the first is fixed at 0 and the others follow in order.

@@ -1,5 +1,3 @@
-using SpectrumAnalysis.Core.Plugins;
-using SpectrumAnalysis.Devices.Settings;
 using System.ComponentModel;
 using System.Text.Json.Serialization;
 

@@ -197,6 +197,7 @@ namespace SpectrumAnalysis.Devices.RFExplorer
                 ? RfExplorerScan.WithSubscans(centerFrequencyHz, bandwidthHz, rbwHz, MinimumFrequencyHz,
                     MaximumFrequencyHz)
                 : RfExplorerScan.WithoutSubscans(centerFrequencyHz, bandwidthHz);
+            _rfeScan.MovingAverage = _settings.TraceAverages;
             // The scan must have at least two frequencies to get the step size.
             _settings.UpdateScanParametersDisplay(centerFrequencyHz, bandwidthHz, FrequenciesHz[1] - FrequenciesHz[0]);
 

@@ -121,9 +121,8 @@ namespace SpectrumAnalysis.Devices.RFExplorer
             }
             else
             {
-                var newStepHz = spanHz / (fixedFrequencies.Length - 1);
                 for (var i = 0; i < fixedFrequencies.Length; i++)
-                    fixedFrequencies[i] = startHz + i * newStepHz;
+                    fixedFrequencies[i] = startHz + i * spanHz / (fixedFrequencies.Length - 1);
             }
 
             // Determine start and end indexes for user requested data
@@ -173,10 +172,13 @@ namespace SpectrumAnalysis.Devices.RFExplorer
             for (ushort i = 0; i < sweepData.TotalDataPoints; i++)
             {
                 // Each subscan fills its own block of PointsPerSweep slots. Points past the end of
-                // the grid are dropped.
+                // the grid are dropped. A slot that already holds a reading moves 1/MovingAverage
+                // of the way toward the new one.
                 var index = i + PointsPerSweep * subscanIndex;
                 if (index < _amplitudesDbm.Length)
-                    _amplitudesDbm[index] = sweepData.GetAmplitudeDBM(i);
+                    _amplitudesDbm[index] = _amplitudesDbm[index] == -1000
+                        ? sweepData.GetAmplitudeDBM(i)
+                        : _amplitudesDbm[index] + (sweepData.GetAmplitudeDBM(i) - _amplitudesDbm[index]) / MovingAverage;
             }
         }
 

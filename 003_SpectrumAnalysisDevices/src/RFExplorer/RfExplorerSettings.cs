@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SpectrumAnalysis.Core.Devices.Settings;
 using System.Text.Json.Serialization;
 
 namespace SpectrumAnalysis.Devices.RFExplorer

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Input;
 
-namespace SpectrumAnalysis.Devices.Utils
+namespace SpectrumAnalysis.UI.Utils
 {
     /// <summary>
     /// Wraps delegates as an ICommand. Without a predicate, it is always executable.
