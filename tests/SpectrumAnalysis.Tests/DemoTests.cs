@@ -1,0 +1,86 @@
+using System.Linq;
+using System.Threading.Tasks;
+using SpectrumAnalysis.Devices.Demo;
+using Xunit;
+
+namespace SpectrumAnalysis.Tests
+{
+    public class DemoTests : DeviceTestBase
+    {
+        private readonly DemoSpectrumAnalyzer _analyzer = new DemoSpectrumAnalyzer();
+
+        private DemoSettings Settings => (DemoSettings)_analyzer.Settings;
+
+        public DemoTests()
+        {
+            Assert.True(_analyzer.TryConnect());
+        }
+
+        public override void Dispose()
+        {
+            _analyzer.Dispose();
+            base.Dispose();
+        }
+
+        [Fact]
+        public async Task AScanShowsTheSelectedPatternAtItsFrequencies()
+        {
+            Assert.Equal(Pattern.SinglePeak, Settings.SelectedPattern);
+            Assert.Equal((100_000_000, 10_000_000, 10_000), (Settings.CenterFreqHz, Settings.SpanHz, Settings.RbwHz));
+            Assert.Equal(Settings.DataPoints, _analyzer.FrequenciesHz.Length);
+
+            var trace = (await ScanAsync(_analyzer, 2))[1];
+
+            var peak = PeakIndex(trace.AmplitudesDbm);
+            Assert.InRange(trace.FrequenciesHz[peak], 99_950_000, 100_050_000);
+            Assert.Equal(-30, trace.AmplitudesDbm[peak], 1.5);
+            Assert.InRange(trace.AmplitudesDbm[0], -98, -92);
+        }
+
+        [Fact]
+        public void ChoosingAnotherPatternRetunesToIt()
+        {
+            Settings.SelectedPattern = Pattern.FM;
+
+            Assert.Equal((98_000_000, 20_000_000), (Settings.CenterFreqHz, Settings.SpanHz));
+            Assert.Equal(88_000_000, _analyzer.FrequenciesHz[0]);
+            var trace = _analyzer.NextSpectrumTrace();
+            Assert.Equal(98_000_000, trace.FrequenciesHz[PeakIndex(trace.AmplitudesDbm)], 100_000.0);
+        }
+
+        [Fact]
+        public void NoneGivesTheNoiseFloor()
+        {
+            Settings.SelectedPattern = Pattern.None;
+
+            Assert.Equal(100_000_000, Settings.CenterFreqHz);
+            Assert.All(_analyzer.NextSpectrumTrace().AmplitudesDbm.ToArray(), amplitude => Assert.InRange(amplitude, -101, -99));
+        }
+
+        [Fact]
+        public void TheChosenPatternComesBackOnTheNextConnect()
+        {
+            Settings.SelectedPattern = Pattern.DTV;
+            _analyzer.Disconnect();
+
+            using var next = new DemoSpectrumAnalyzer();
+            Assert.True(next.TryConnect());
+
+            Assert.Equal(Pattern.DTV, ((DemoSettings)next.Settings).SelectedPattern);
+            Assert.Equal(473_000_000, next.Settings.CenterFreqHz);
+            var trace = next.NextSpectrumTrace();
+            Assert.Equal(470_250_000, trace.FrequenciesHz[PeakIndex(trace.AmplitudesDbm)], 30_000.0);
+        }
+
+        [Fact]
+        public void TheInterpolatorSpreadsAShortTraceOverTheReadings()
+        {
+            var singlePeak = TraceInterpolator.FromPattern(Pattern.SinglePeak);
+
+            Assert.Equal((100_000_000, 10_000_000), (singlePeak.OriginalTraceCenterHz, singlePeak.OriginalTraceSpanHz));
+            Assert.Equal(new[] { -95.5, -30.0, -93.5 }, singlePeak.InterpolatedTrace(3).Select(a => System.Math.Round(a, 1)));
+            Assert.Equal(41, singlePeak.InterpolatedTrace(41).Length);
+            Assert.Null(TraceInterpolator.FromPattern(Pattern.None));
+        }
+    }
+}
