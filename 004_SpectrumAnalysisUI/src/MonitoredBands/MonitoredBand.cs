@@ -49,7 +49,7 @@ namespace SpectrumAnalysis.UI.MonitoredBands
         private int _maxAmplitudeDbm;
 
         [JsonIgnore]
-        public (int StartIndex, int StopIndex) IndicesInTrace { get; set; } = (0, 0);
+        public (int startIndex, int endIndex) IndicesInTrace { get; set; } = (0, 0);
 
         /// <summary>
         /// Unlike the optional-argument defaults, this gives zero bandwidth and a disabled band.

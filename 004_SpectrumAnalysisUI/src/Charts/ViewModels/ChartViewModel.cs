@@ -19,7 +19,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
         public ObservableCollection<IAxisViewModel> XAxes { get; } = new ObservableCollection<IAxisViewModel>();
         public ObservableCollection<IAxisViewModel> YAxes { get; } = new ObservableCollection<IAxisViewModel>();
         public ObservableCollection<IAnnotationViewModel> Annotations { get; } = new ObservableCollection<IAnnotationViewModel>();
-        public ObservableCollection<IChartModifier> ChartModifiers { get; } = new ObservableCollection<IChartModifier>();
+        public ObservableCollection<IChartModifier> ChartModifiers { get; } = new ObservableCollection<IChartModifier> { new CursorModifier() };
         public ObservableCollection<MenuItem> ContextMenuItems { get; } = new ObservableCollection<MenuItem>();
 
         public abstract string Name { get; }

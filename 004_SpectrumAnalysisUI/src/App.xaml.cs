@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SpectrumAnalysis.UI
+{
+    public partial class App : Application
+    {
+    }
+}
