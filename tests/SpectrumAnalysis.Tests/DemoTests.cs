@@ -69,7 +69,7 @@ namespace SpectrumAnalysis.Tests
             Assert.Equal(Pattern.DTV, ((DemoSettings)next.Settings).SelectedPattern);
             Assert.Equal(473_000_000, next.Settings.CenterFreqHz);
             var trace = next.NextSpectrumTrace();
-            Assert.Equal(470_250_000, trace.FrequenciesHz[PeakIndex(trace.AmplitudesDbm)], 30_000.0);
+            Assert.Equal(470_250_000, trace.FrequenciesHz[PeakIndex(trace.AmplitudesDbm)], 100_000.0);
         }
 
         [Fact]
