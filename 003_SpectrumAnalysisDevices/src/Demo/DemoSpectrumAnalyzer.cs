@@ -57,15 +57,14 @@ namespace SpectrumAnalysis.Devices.Demo
 
         public override bool TryConnect()
         {
-            _settings = LoadLastSettings<DemoSettings>(ModelName) ?? LoadDefaultSettings<DemoSettings>(ModelName);
-            if (_settings == null)
+            var savedSettings = LoadLastSettings<DemoSettings>(ModelName) ?? LoadDefaultSettings<DemoSettings>(ModelName);
+            _settings = savedSettings ?? new DemoSettings();
+            _traceInterpolator = TraceInterpolator.FromPattern(_settings.SelectedPattern);
+            if (savedSettings == null)
             {
-                _settings = new DemoSettings();
-                var pattern = TraceInterpolator.FromPattern(_settings.SelectedPattern);
-                _settings.UpdateScanParametersDisplay(pattern.OriginalTraceCenterHz, pattern.OriginalTraceSpanHz, 0);
+                _settings.UpdateScanParametersDisplay(_traceInterpolator.OriginalTraceCenterHz, _traceInterpolator.OriginalTraceSpanHz, 0);
             }
 
-            _traceInterpolator = TraceInterpolator.FromPattern(_settings.SelectedPattern);
             _settings.PropertyChanged += Settings_PropertyChanged;
             IsConnected = TryTune(_settings.CenterFreqHz, _settings.SpanHz, _settings.RbwHz, _settings.AutoRbw);
             return IsConnected;
