@@ -96,7 +96,7 @@ internal static class bb_api
             return bbStatus.bbInvalidParameterErr;
         }
 
-        if (d.Span / d.Rbw + 1 > MaxSweepBins)
+        if (d.SweepLength > MaxSweepBins)
         {
             return bbStatus.bbAllocationLimitErr;
         }

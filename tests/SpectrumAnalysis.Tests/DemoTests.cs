@@ -5,31 +5,18 @@ using Xunit;
 
 namespace SpectrumAnalysis.Tests
 {
-    public class DemoTests : DeviceTestBase
+    public class DemoTests : ConnectedDeviceTestBase<DemoSpectrumAnalyzer>
     {
-        private readonly DemoSpectrumAnalyzer _analyzer = new DemoSpectrumAnalyzer();
-
-        private DemoSettings Settings => (DemoSettings)_analyzer.Settings;
-
-        public DemoTests()
-        {
-            Assert.True(_analyzer.TryConnect());
-        }
-
-        public override void Dispose()
-        {
-            _analyzer.Dispose();
-            base.Dispose();
-        }
+        private DemoSettings Settings => (DemoSettings)Analyzer.Settings;
 
         [Fact]
         public async Task AScanShowsTheSelectedPatternAtItsFrequencies()
         {
             Assert.Equal(Pattern.SinglePeak, Settings.SelectedPattern);
             Assert.Equal((100_000_000, 10_000_000, 10_000), (Settings.CenterFreqHz, Settings.SpanHz, Settings.RbwHz));
-            Assert.Equal(Settings.DataPoints, _analyzer.FrequenciesHz.Length);
+            Assert.Equal(Settings.DataPoints, Analyzer.FrequenciesHz.Length);
 
-            var trace = (await ScanAsync(_analyzer, 2))[1];
+            var trace = (await ScanAsync(Analyzer, 2))[1];
 
             var peak = PeakIndex(trace.AmplitudesDbm);
             Assert.InRange(trace.FrequenciesHz[peak], 99_950_000, 100_050_000);
@@ -43,8 +30,8 @@ namespace SpectrumAnalysis.Tests
             Settings.SelectedPattern = Pattern.FM;
 
             Assert.Equal((98_000_000, 20_000_000), (Settings.CenterFreqHz, Settings.SpanHz));
-            Assert.Equal(88_000_000, _analyzer.FrequenciesHz[0]);
-            var trace = _analyzer.NextSpectrumTrace();
+            Assert.Equal(88_000_000, Analyzer.FrequenciesHz[0]);
+            var trace = Analyzer.NextSpectrumTrace();
             Assert.Equal(98_000_000, trace.FrequenciesHz[PeakIndex(trace.AmplitudesDbm)], 100_000.0);
         }
 
@@ -54,14 +41,14 @@ namespace SpectrumAnalysis.Tests
             Settings.SelectedPattern = Pattern.None;
 
             Assert.Equal(100_000_000, Settings.CenterFreqHz);
-            Assert.All(_analyzer.NextSpectrumTrace().AmplitudesDbm.ToArray(), amplitude => Assert.InRange(amplitude, -101, -99));
+            Assert.All(Analyzer.NextSpectrumTrace().AmplitudesDbm.ToArray(), amplitude => Assert.InRange(amplitude, -101, -99));
         }
 
         [Fact]
         public void TheChosenPatternComesBackOnTheNextConnect()
         {
             Settings.SelectedPattern = Pattern.DTV;
-            _analyzer.Disconnect();
+            Analyzer.Disconnect();
 
             using var next = new DemoSpectrumAnalyzer();
             Assert.True(next.TryConnect());

@@ -6,28 +6,15 @@ using Xunit;
 
 namespace SpectrumAnalysis.Tests
 {
-    public class RfExplorerTests : DeviceTestBase
+    public class RfExplorerTests : ConnectedDeviceTestBase<RfExplorerDevice>
     {
-        private readonly RfExplorerDevice _analyzer = new RfExplorerDevice();
-
-        private RfExplorerSettings Settings => (RfExplorerSettings)_analyzer.Settings;
-
-        public RfExplorerTests()
-        {
-            Assert.True(_analyzer.TryConnect());
-        }
-
-        public override void Dispose()
-        {
-            _analyzer.Dispose();
-            base.Dispose();
-        }
+        private RfExplorerSettings Settings => (RfExplorerSettings)Analyzer.Settings;
 
         [Fact]
         public void ConnectTakesTheActiveBoardAndItsRange()
         {
-            Assert.Equal("RF Explorer WSUB1G PLUS", _analyzer.FriendlyModelName);
-            Assert.Equal((50_000, 960_000_000, 300_000_000), (_analyzer.MinimumFrequencyHz, _analyzer.MaximumFrequencyHz, _analyzer.MaximumBandwidthHz));
+            Assert.Equal("RF Explorer WSUB1G PLUS", Analyzer.FriendlyModelName);
+            Assert.Equal((50_000, 960_000_000, 300_000_000), (Analyzer.MinimumFrequencyHz, Analyzer.MaximumFrequencyHz, Analyzer.MaximumBandwidthHz));
             Assert.Equal((50_050_000, 100_000_000), (Settings.CenterFreqHz, Settings.SpanHz));
             Assert.Equal(2, Settings.RadioModules.Count());
             Assert.True(Settings.CanSwitchActiveBoard);
@@ -37,24 +24,24 @@ namespace SpectrumAnalysis.Tests
         [Fact]
         public void TuneLaysAGridWithAndWithoutSubscans()
         {
-            Assert.True(_analyzer.TryTune(100_000_000, 20_000_000, 100_000, false));
-            Assert.Equal(201, _analyzer.FrequenciesHz.Length);
-            Assert.Equal((90_000_000, 110_000_000), (_analyzer.FrequenciesHz[0], _analyzer.FrequenciesHz[200]));
+            Assert.True(Analyzer.TryTune(100_000_000, 20_000_000, 100_000, false));
+            Assert.Equal(201, Analyzer.FrequenciesHz.Length);
+            Assert.Equal((90_000_000, 110_000_000), (Analyzer.FrequenciesHz[0], Analyzer.FrequenciesHz[200]));
             Assert.Equal(100_000, Settings.RbwHz);
 
             Settings.IsSubscanningEnabled = false;
-            Assert.True(_analyzer.TryTune(100_000_000, 20_000_000, 100_000, false));
-            Assert.Equal(112, _analyzer.FrequenciesHz.Length);
+            Assert.True(Analyzer.TryTune(100_000_000, 20_000_000, 100_000, false));
+            Assert.Equal(112, Analyzer.FrequenciesHz.Length);
             Assert.Equal(180_180, Settings.RbwHz);
         }
 
         [Fact]
         public async Task AMultiSubscanScanGivesPartialTracesThenAFullOne()
         {
-            Assert.True(_analyzer.TryTune(434_000_000, 20_000_000, 0, true));
-            var fullLength = _analyzer.FrequenciesHz.Length;
+            Assert.True(Analyzer.TryTune(434_000_000, 20_000_000, 0, true));
+            var fullLength = Analyzer.FrequenciesHz.Length;
 
-            var traces = await ScanAsync(_analyzer, 7);
+            var traces = await ScanAsync(Analyzer, 7);
 
             Assert.All(traces.Take(6), trace => Assert.True(trace.IsPartialTrace));
             Assert.True(traces.Select(trace => trace.FrequenciesHz.Length).Take(6).SequenceEqual(new[] { 112, 224, 336, 448, 560, 672 }));
@@ -69,18 +56,18 @@ namespace SpectrumAnalysis.Tests
         [Fact]
         public void SwitchingBoardsReloadsThatBoardsSettings()
         {
-            Assert.True(_analyzer.TryTune(433_000_000, 10_000_000, 0, true));
+            Assert.True(Analyzer.TryTune(433_000_000, 10_000_000, 0, true));
 
             Settings.ActiveBoard = Settings.ExpansionBoard;
-            Assert.Equal("RF_Explorer_2400_PLUS", _analyzer.ModelName);
-            Assert.Equal(2_350_000_000, _analyzer.MinimumFrequencyHz);
+            Assert.Equal("RF_Explorer_2400_PLUS", Analyzer.ModelName);
+            Assert.Equal(2_350_000_000, Analyzer.MinimumFrequencyHz);
             Assert.Equal(2_400_000_000, Settings.CenterFreqHz);
-            Assert.True(_analyzer.TryTune(2_437_000_000, 20_000_000, 0, true));
+            Assert.True(Analyzer.TryTune(2_437_000_000, 20_000_000, 0, true));
 
             Settings.ActiveBoard = Settings.MainBoard;
-            Assert.Equal("RF_Explorer_WSUB1G_PLUS", _analyzer.ModelName);
+            Assert.Equal("RF_Explorer_WSUB1G_PLUS", Analyzer.ModelName);
             Assert.Equal((433_000_000, 10_000_000), (Settings.CenterFreqHz, Settings.SpanHz));
-            Assert.Equal(433_000_000, _analyzer.FrequenciesHz[_analyzer.FrequenciesHz.Length / 2], 200_000.0);
+            Assert.Equal(433_000_000, Analyzer.FrequenciesHz[Analyzer.FrequenciesHz.Length / 2], 200_000.0);
 
             Settings.ActiveBoard = Settings.ExpansionBoard;
             Assert.Equal(2_437_000_000, Settings.CenterFreqHz);

@@ -71,4 +71,23 @@ namespace SpectrumAnalysis.Tests
             return peak;
         }
     }
+
+    /// <summary>
+    /// Each test starts with the analyzer connected, and it is disposed after the test.
+    /// </summary>
+    public abstract class ConnectedDeviceTestBase<T> : DeviceTestBase where T : SpectrumAnalyzer, new()
+    {
+        protected ConnectedDeviceTestBase()
+        {
+            Assert.True(Analyzer.TryConnect());
+        }
+
+        protected T Analyzer { get; } = new T();
+
+        public override void Dispose()
+        {
+            Analyzer.Dispose();
+            base.Dispose();
+        }
+    }
 }

@@ -82,52 +82,39 @@ namespace SpectrumAnalysis.Tests
     /// <summary>
     /// The base class's rules, through the BB60 on its stand-in.
     /// </summary>
-    public class SpectrumAnalyzerTests : DeviceTestBase
+    public class SpectrumAnalyzerTests : ConnectedDeviceTestBase<SignalHoundBbDevice>
     {
-        private readonly SignalHoundBbDevice _analyzer = new SignalHoundBbDevice();
-
-        public SpectrumAnalyzerTests()
-        {
-            Assert.True(_analyzer.TryConnect());
-        }
-
-        public override void Dispose()
-        {
-            _analyzer.Dispose();
-            base.Dispose();
-        }
-
         [Fact]
         public void TryTuneMarksEachOutOfRangeField()
         {
-            var settings = _analyzer.Settings;
+            var settings = Analyzer.Settings;
 
-            Assert.False(_analyzer.TryTune(7_000_000_000, 20_000_000, 0, true));
+            Assert.False(Analyzer.TryTune(7_000_000_000, 20_000_000, 0, true));
             Assert.Equal((false, true, false, false, true),
                 (settings.IsCenterFreqValid, settings.IsSpanValid, settings.IsStartFreqValid, settings.IsStopFreqValid, settings.IsRbwValid));
 
-            Assert.False(_analyzer.TryTune((5_000, 6_010_000_000), 0, true));
+            Assert.False(Analyzer.TryTune((5_000, 6_010_000_000), 0, true));
             Assert.Equal((true, false, false, false),
                 (settings.IsCenterFreqValid, settings.IsSpanValid, settings.IsStartFreqValid, settings.IsStopFreqValid));
 
-            Assert.False(_analyzer.TryTune(100_000_000, 20_000_000, 20_000_000, false));
+            Assert.False(Analyzer.TryTune(100_000_000, 20_000_000, 20_000_000, false));
             Assert.False(settings.IsRbwValid);
 
-            Assert.True(_analyzer.TryTune(100_000_000, 20_000_000, 0, true));
+            Assert.True(Analyzer.TryTune(100_000_000, 20_000_000, 0, true));
             Assert.True(settings.AreScanParametersValid);
-            Assert.Equal(90_000_000, _analyzer.FrequenciesHz[0]);
+            Assert.Equal(90_000_000, Analyzer.FrequenciesHz[0]);
         }
 
         [Fact]
         public void RbwTooSmallFromTheDeviceLeavesTheRbwInvalidAndADeviceErrorMarksNothing()
         {
-            var settings = _analyzer.Settings;
+            var settings = Analyzer.Settings;
 
-            Assert.False(_analyzer.TryTune(100_000_000, 40_000_000, 10, false));
+            Assert.False(Analyzer.TryTune(100_000_000, 40_000_000, 10, false));
             Assert.False(settings.IsRbwValid);
             Assert.True(settings.IsCenterFreqValid && settings.IsSpanValid);
 
-            Assert.False(_analyzer.TryTune(100_000_000, 40_000_000, 5, false));
+            Assert.False(Analyzer.TryTune(100_000_000, 40_000_000, 5, false));
             Assert.True(settings.AreScanParametersValid);
         }
 
@@ -135,19 +122,19 @@ namespace SpectrumAnalysis.Tests
         public async Task TracesFlowThroughTheChannelUntilStopEndsItWithTheCancellation()
         {
             var channel = Channel.CreateBounded<SpectrumTrace>(2);
-            var scan = _analyzer.ScanAsync(channel.Writer);
+            var scan = Analyzer.ScanAsync(channel.Writer);
 
             for (var i = 0; i < 3; i++)
             {
                 var trace = await channel.Reader.ReadAsync();
-                Assert.Equal(_analyzer.FrequenciesHz.ToArray(), trace.FrequenciesHz.ToArray());
+                Assert.Equal(Analyzer.FrequenciesHz.ToArray(), trace.FrequenciesHz.ToArray());
             }
-            Assert.True(_analyzer.IsScanning);
+            Assert.True(Analyzer.IsScanning);
 
-            await _analyzer.StopAsync();
+            await Analyzer.StopAsync();
             await scan;
 
-            Assert.False(_analyzer.IsScanning);
+            Assert.False(Analyzer.IsScanning);
             await Assert.ThrowsAnyAsync<OperationCanceledException>(async () =>
             {
                 await foreach (var _ in channel.Reader.ReadAllAsync())
@@ -159,21 +146,21 @@ namespace SpectrumAnalysis.Tests
         [Fact]
         public async Task AScanWithoutAConnectionEndsAtOnce()
         {
-            _analyzer.Disconnect();
+            Analyzer.Disconnect();
             var channel = Channel.CreateBounded<SpectrumTrace>(2);
 
-            await _analyzer.ScanAsync(channel.Writer);
+            await Analyzer.ScanAsync(channel.Writer);
 
             await channel.Reader.Completion;
-            Assert.False(_analyzer.IsScanning);
+            Assert.False(Analyzer.IsScanning);
         }
 
         [Fact]
         public void SettingsSavedOnDisconnectComeBackOnTheNextConnect()
         {
-            ((SignalHoundBbSettings)_analyzer.Settings).ReferenceLevelDbm = -25;
-            _analyzer.Settings.CenterFreqHz = 200_000_000;
-            _analyzer.Disconnect();
+            ((SignalHoundBbSettings)Analyzer.Settings).ReferenceLevelDbm = -25;
+            Analyzer.Settings.CenterFreqHz = 200_000_000;
+            Analyzer.Disconnect();
 
             using var next = new SignalHoundBbDevice();
             Assert.True(next.TryConnect());
