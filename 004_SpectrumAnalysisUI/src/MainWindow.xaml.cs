@@ -68,10 +68,19 @@ namespace SpectrumAnalysis.UI
             }
 
             CloseAnalyzer();
-            var analyzer = AnalyzersByName[name]();
-            if (!analyzer.TryConnect())
+            SpectrumAnalyzer analyzer = null;
+            try
             {
-                analyzer.Dispose();
+                analyzer = AnalyzersByName[name]();
+            }
+            catch (Exception)
+            {
+                // A device whose vendor library is missing fails as it is created.
+            }
+
+            if (analyzer == null || !analyzer.TryConnect())
+            {
+                analyzer?.Dispose();
                 MessageBox.Show($"Could not connect to {name}.", "Connect", MessageBoxButton.OK, MessageBoxImage.Error);
                 AnalyzerChoice.SelectedItem = null;
                 return;
@@ -102,6 +111,9 @@ namespace SpectrumAnalysis.UI
 
             if (_selectedMode != null)
             {
+                // The scan's traces and events go to the mode that started it: it hears the scan
+                // stop while it is still selected.
+                _ = _selectedMode.SpectrumAnalyzer.StopAsync().Wait(TimeSpan.FromSeconds(2));
                 _selectedMode.IsSelected = false;
             }
 
