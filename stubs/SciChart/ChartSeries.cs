@@ -16,9 +16,7 @@ namespace SciChart.Charting
 {
     public enum XyDirection
     {
-        XDirection,
-        YDirection,
-        XYDirection
+        YDirection
     }
 }
 
@@ -27,7 +25,6 @@ namespace SciChart.Charting.Model.ChartSeries
     public interface IRenderableSeriesViewModel : INotifyPropertyChanged
     {
         IDataSeries DataSeries { get; set; }
-        bool IsVisible { get; set; }
     }
 
     public abstract class BaseRenderableSeriesViewModel : BindableObject, IRenderableSeriesViewModel
@@ -35,14 +32,12 @@ namespace SciChart.Charting.Model.ChartSeries
         private bool _antiAliasing;
         private IDataSeries _dataSeries;
         private bool _isVisible = true;
-        private IPaletteProvider _paletteProvider;
         private Color _stroke;
         private int _strokeThickness;
 
         public bool AntiAliasing { get => _antiAliasing; set => Set(ref _antiAliasing, value, nameof(AntiAliasing)); }
         public IDataSeries DataSeries { get => _dataSeries; set => Set(ref _dataSeries, value, nameof(DataSeries)); }
         public bool IsVisible { get => _isVisible; set => Set(ref _isVisible, value, nameof(IsVisible)); }
-        public IPaletteProvider PaletteProvider { get => _paletteProvider; set => Set(ref _paletteProvider, value, nameof(PaletteProvider)); }
         public Color Stroke { get => _stroke; set => Set(ref _stroke, value, nameof(Stroke)); }
         public int StrokeThickness { get => _strokeThickness; set => Set(ref _strokeThickness, value, nameof(StrokeThickness)); }
     }
@@ -61,9 +56,11 @@ namespace SciChart.Charting.Model.ChartSeries
     public class MountainRenderableSeriesViewModel : BaseRenderableSeriesViewModel
     {
         private Brush _fill;
+        private IFillPaletteProvider _paletteProvider;
         private double _zeroLineY;
 
         public Brush Fill { get => _fill; set => Set(ref _fill, value, nameof(Fill)); }
+        public IFillPaletteProvider PaletteProvider { get => _paletteProvider; set => Set(ref _paletteProvider, value, nameof(PaletteProvider)); }
         public double ZeroLineY { get => _zeroLineY; set => Set(ref _zeroLineY, value, nameof(ZeroLineY)); }
     }
 
@@ -77,11 +74,12 @@ namespace SciChart.Charting.Model.ChartSeries
     /// <summary>
     /// A surface takes the axis view models bound to it as its axes.
     /// </summary>
-    public interface IAxisViewModel : IAxis, INotifyPropertyChanged
+    public interface IAxisViewModel : INotifyPropertyChanged
     {
-        new IRange VisibleRange { get; set; }
-        IRange VisibleRangeLimit { get; set; }
+        DoubleRange VisibleRange { get; set; }
+        DoubleRange VisibleRangeLimit { get; set; }
         AutoRange AutoRange { get; set; }
+        ICoordinateCalculator<double> GetCurrentCoordinateCalculator();
     }
 
     public class NumericAxisViewModel : BindableObject, IAxisViewModel
@@ -93,8 +91,10 @@ namespace SciChart.Charting.Model.ChartSeries
         private bool _drawMajorBands = true;
         private bool _drawMinorGridLines = true;
         private bool _flipCoordinates;
-        private IRange _visibleRange;
-        private IRange _visibleRangeLimit;
+        private DoubleRange _visibleRange;
+        private DoubleRange _visibleRangeLimit;
+        private double _length;
+        private bool _isVertical;
 
         public AutoRange AutoRange { get => _autoRange; set => Set(ref _autoRange, value, nameof(AutoRange)); }
         public AxisAlignment AxisAlignment { get => _axisAlignment; set => Set(ref _axisAlignment, value, nameof(AxisAlignment)); }
@@ -103,23 +103,50 @@ namespace SciChart.Charting.Model.ChartSeries
         public bool DrawMajorBands { get => _drawMajorBands; set => Set(ref _drawMajorBands, value, nameof(DrawMajorBands)); }
         public bool DrawMinorGridLines { get => _drawMinorGridLines; set => Set(ref _drawMinorGridLines, value, nameof(DrawMinorGridLines)); }
         public bool FlipCoordinates { get => _flipCoordinates; set => Set(ref _flipCoordinates, value, nameof(FlipCoordinates)); }
-        public IRange VisibleRange { get => _visibleRange; set => Set(ref _visibleRange, value, nameof(VisibleRange)); }
-        public IRange VisibleRangeLimit { get => _visibleRangeLimit; set => Set(ref _visibleRangeLimit, value, nameof(VisibleRangeLimit)); }
+        public DoubleRange VisibleRange { get => _visibleRange; set => Set(ref _visibleRange, value, nameof(VisibleRange)); }
+        public DoubleRange VisibleRangeLimit { get => _visibleRangeLimit; set => Set(ref _visibleRangeLimit, value, nameof(VisibleRangeLimit)); }
 
         /// <summary>
-        /// Nothing is drawn, so coordinates are fractions of the axis length over the visible range.
+        /// Maps pixels across the surface's width (or down its height) onto the visible range. Y
+        /// pixels grow downwards, so a vertical axis runs upwards unless its coordinates are
+        /// flipped.
         /// </summary>
-        public ICoordinateCalculator<double> GetCurrentCoordinateCalculator() => new FractionCalculator((DoubleRange)VisibleRange);
+        public ICoordinateCalculator<double> GetCurrentCoordinateCalculator() => new LinearCalculator(VisibleRange, _length, _isVertical != FlipCoordinates);
 
-        private sealed class FractionCalculator : ICoordinateCalculator<double>
+        /// <summary>
+        /// Set by the surface that shows this axis: its length in pixels, and whether it runs down
+        /// the surface.
+        /// </summary>
+        internal void Place(double length, bool isVertical)
+        {
+            _length = length;
+            _isVertical = isVertical;
+        }
+
+        private sealed class LinearCalculator : ICoordinateCalculator<double>
         {
             private readonly DoubleRange _range;
+            private readonly double _length;
+            private readonly bool _reversed;
 
-            public FractionCalculator(DoubleRange range) => _range = range;
+            public LinearCalculator(DoubleRange range, double length, bool reversed)
+            {
+                _range = range;
+                _length = length;
+                _reversed = reversed;
+            }
 
-            public double GetCoordinate(double dataValue) => (dataValue - _range.Min) / (_range.Max - _range.Min);
+            public double GetCoordinate(double dataValue)
+            {
+                var fraction = (dataValue - _range.Min) / (_range.Max - _range.Min);
+                return (_reversed ? 1 - fraction : fraction) * _length;
+            }
 
-            public double GetDataValue(double pixelCoordinate) => _range.Min + pixelCoordinate * (_range.Max - _range.Min);
+            public double GetDataValue(double pixelCoordinate)
+            {
+                var fraction = pixelCoordinate / _length;
+                return _range.Min + (_reversed ? 1 - fraction : fraction) * (_range.Max - _range.Min);
+            }
         }
     }
 
@@ -131,14 +158,10 @@ namespace SciChart.Charting.Model.ChartSeries
 
     public abstract class AnnotationViewModel : BindableObject, IAnnotationViewModel
     {
-        private bool _isEditable;
         private bool _isHidden;
-        private IComparable _x1;
         private IComparable _y1;
 
-        public bool IsEditable { get => _isEditable; set => Set(ref _isEditable, value, nameof(IsEditable)); }
         public bool IsHidden { get => _isHidden; set => Set(ref _isHidden, value, nameof(IsHidden)); }
-        public IComparable X1 { get => _x1; set => Set(ref _x1, value, nameof(X1)); }
         public IComparable Y1 { get => _y1; set => Set(ref _y1, value, nameof(Y1)); }
     }
 
@@ -147,16 +170,19 @@ namespace SciChart.Charting.Model.ChartSeries
         private double _fontSize;
         private HorizontalAnchorPoint _horizontalAnchorPoint;
         private string _text;
+        private IComparable _x1;
 
         public double FontSize { get => _fontSize; set => Set(ref _fontSize, value, nameof(FontSize)); }
         public HorizontalAnchorPoint HorizontalAnchorPoint { get => _horizontalAnchorPoint; set => Set(ref _horizontalAnchorPoint, value, nameof(HorizontalAnchorPoint)); }
         public string Text { get => _text; set => Set(ref _text, value, nameof(Text)); }
+        public IComparable X1 { get => _x1; set => Set(ref _x1, value, nameof(X1)); }
     }
 
     public class HorizontalLineAnnotationViewModel : AnnotationViewModel
     {
         private XyDirection _dragDirections;
         private HorizontalAlignment _horizontalAlignment;
+        private bool _isEditable;
         private LabelPlacement _labelPlacement;
         private string _labelTextFormatting;
         private bool _showLabel;
@@ -165,6 +191,7 @@ namespace SciChart.Charting.Model.ChartSeries
 
         public XyDirection DragDirections { get => _dragDirections; set => Set(ref _dragDirections, value, nameof(DragDirections)); }
         public HorizontalAlignment HorizontalAlignment { get => _horizontalAlignment; set => Set(ref _horizontalAlignment, value, nameof(HorizontalAlignment)); }
+        public bool IsEditable { get => _isEditable; set => Set(ref _isEditable, value, nameof(IsEditable)); }
         public LabelPlacement LabelPlacement { get => _labelPlacement; set => Set(ref _labelPlacement, value, nameof(LabelPlacement)); }
         public string LabelTextFormatting { get => _labelTextFormatting; set => Set(ref _labelTextFormatting, value, nameof(LabelTextFormatting)); }
         public bool ShowLabel { get => _showLabel; set => Set(ref _showLabel, value, nameof(ShowLabel)); }

@@ -29,13 +29,7 @@ namespace SciChart.Data.Model
         }
     }
 
-    public interface IRange
-    {
-        IComparable Min { get; }
-        IComparable Max { get; }
-    }
-
-    public class DoubleRange : IRange
+    public class DoubleRange
     {
         public DoubleRange(double min, double max)
         {
@@ -45,9 +39,6 @@ namespace SciChart.Data.Model
 
         public double Min { get; }
         public double Max { get; }
-
-        IComparable IRange.Min => Min;
-        IComparable IRange.Max => Max;
     }
 }
 
@@ -69,11 +60,8 @@ namespace SciChart.Charting.Model.DataSeries
 
     public interface IDataSeries
     {
-        string SeriesName { get; set; }
+        string SeriesName { get; }
         int Count { get; }
-        bool IsSuspended { get; }
-        IDisposable SuspendUpdates();
-        void InvalidateParentSurface();
     }
 
     /// <summary>

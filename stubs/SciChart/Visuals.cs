@@ -1,26 +1,27 @@
 // Stand-in for the SciChart WPF charting library (a renderer, not served): the surface, series,
 // axes, annotations, modifiers, palette providers and render contexts that the UI names. The
-// surface holds what is bound to it; nothing is drawn.
+// surface holds what is bound to it and maps the mouse onto its axes; nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using SciChart.Charting.ChartModifiers;
+using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes;
-using SciChart.Charting.Visuals.PaletteProviders;
 using SciChart.Core.Utility;
-using SciChart.Data.Model;
 using SciChart.Drawing.Common;
 
 namespace SciChart.Charting.ChartModifiers
 {
     public interface IChartModifier
     {
-        bool IsEnabled { get; set; }
     }
 
     /// <summary>
@@ -43,29 +44,62 @@ namespace SciChart.Charting.Visuals
 {
     /// <summary>
     /// A chart: the series, axes, annotations and modifiers bound to it. Series and annotations
-    /// given in XAML become its logical children, so their bindings see its DataContext.
+    /// given in XAML become its logical children, so their bindings see its DataContext. Its
+    /// transparent background takes the mouse.
     /// </summary>
-    public class SciChartSurface : Control, ISciChartSurface
+    public class SciChartSurface : Control
     {
         public static readonly DependencyProperty RenderableSeriesProperty = CollectionProperty(nameof(RenderableSeries));
         public static readonly DependencyProperty AnnotationsProperty = CollectionProperty(nameof(Annotations));
         public static readonly DependencyProperty ChartModifiersProperty = CollectionProperty(nameof(ChartModifiers));
-        public static readonly DependencyProperty XAxesProperty = DependencyProperty.Register(nameof(XAxes), typeof(IReadOnlyList<IAxis>), typeof(SciChartSurface));
-        public static readonly DependencyProperty YAxesProperty = DependencyProperty.Register(nameof(YAxes), typeof(IReadOnlyList<IAxis>), typeof(SciChartSurface));
+        public static readonly DependencyProperty XAxesProperty = DependencyProperty.Register(nameof(XAxes), typeof(IReadOnlyList<IAxisViewModel>), typeof(SciChartSurface));
+        public static readonly DependencyProperty YAxesProperty = DependencyProperty.Register(nameof(YAxes), typeof(IReadOnlyList<IAxisViewModel>), typeof(SciChartSurface));
 
         public SciChartSurface()
         {
             RenderableSeries = new ObservableCollection<object>();
             Annotations = new ObservableCollection<object>();
             ChartModifiers = new ObservableCollection<object>();
+            Background = Brushes.Transparent;
         }
 
         public IList RenderableSeries { get => (IList)GetValue(RenderableSeriesProperty); set => SetValue(RenderableSeriesProperty, value); }
         public IList Annotations { get => (IList)GetValue(AnnotationsProperty); set => SetValue(AnnotationsProperty, value); }
         public IList ChartModifiers { get => (IList)GetValue(ChartModifiersProperty); set => SetValue(ChartModifiersProperty, value); }
-        public IReadOnlyList<IAxis> XAxes { get => (IReadOnlyList<IAxis>)GetValue(XAxesProperty); set => SetValue(XAxesProperty, value); }
-        public IReadOnlyList<IAxis> YAxes { get => (IReadOnlyList<IAxis>)GetValue(YAxesProperty); set => SetValue(YAxesProperty, value); }
+        public IReadOnlyList<IAxisViewModel> XAxes { get => (IReadOnlyList<IAxisViewModel>)GetValue(XAxesProperty); set => SetValue(XAxesProperty, value); }
+        public IReadOnlyList<IAxisViewModel> YAxes { get => (IReadOnlyList<IAxisViewModel>)GetValue(YAxesProperty); set => SetValue(YAxesProperty, value); }
         public object ModifierSurface => this;
+
+        /// <summary>
+        /// Fills the surface with its background, so that hit testing finds it.
+        /// </summary>
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            drawingContext.DrawRectangle(Background, null, new Rect(RenderSize));
+        }
+
+        /// <summary>
+        /// Gives the first axes the surface's size and sets each enabled cursor modifier's values
+        /// to the data under the mouse. Axes without a visible range have no data to give.
+        /// </summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (XAxes?.FirstOrDefault() is not NumericAxisViewModel { VisibleRange: not null } xAxis
+                || YAxes?.FirstOrDefault() is not NumericAxisViewModel { VisibleRange: not null } yAxis)
+            {
+                return;
+            }
+
+            xAxis.Place(ActualWidth, false);
+            yAxis.Place(ActualHeight, true);
+            var position = e.GetPosition(this);
+            foreach (var cursor in ChartModifiers.OfType<CursorModifier>().Where(modifier => modifier.IsEnabled))
+            {
+                cursor.XAxisInfo.DataValue = xAxis.GetCurrentCoordinateCalculator().GetDataValue(position.X);
+                cursor.YAxisInfo.DataValue = yAxis.GetCurrentCoordinateCalculator().GetDataValue(position.Y);
+            }
+        }
 
         private static DependencyProperty CollectionProperty(string name) =>
             DependencyProperty.Register(name, typeof(IList), typeof(SciChartSurface), new PropertyMetadata(null, OnCollectionChanged));
@@ -92,34 +126,19 @@ namespace SciChart.Charting.Visuals
             }
         }
     }
-
-    public interface ISciChartSurface
-    {
-        IList Annotations { get; }
-    }
 }
 
 namespace SciChart.Charting.Visuals.Axes
 {
     public enum AxisAlignment
     {
-        Right,
         Left,
-        Top,
         Bottom
     }
 
     public enum AutoRange
     {
-        Once,
-        Always,
-        Never
-    }
-
-    public interface IAxis
-    {
-        IRange VisibleRange { get; }
-        ICoordinateCalculator<double> GetCurrentCoordinateCalculator();
+        Always
     }
 
     public interface ICoordinateCalculator<T>
@@ -133,14 +152,11 @@ namespace SciChart.Charting.Visuals.Annotations
 {
     public enum HorizontalAnchorPoint
     {
-        Left,
-        Center,
-        Right
+        Center
     }
 
     public enum LabelPlacement
     {
-        Auto,
         BottomRight
     }
 
@@ -165,17 +181,12 @@ namespace SciChart.Charting.Visuals.PointMarkers
 
 namespace SciChart.Charting.Visuals.PaletteProviders
 {
-    public interface IPaletteProvider
-    {
-        void OnBeginSeriesDraw(RenderableSeries.IRenderableSeries rSeries);
-    }
-
-    public interface IFillPaletteProvider : IPaletteProvider
+    public interface IFillPaletteProvider
     {
         Brush OverrideFillBrush(RenderableSeries.IRenderableSeries rSeries, int index, IPointMetadata metadata);
     }
 
-    public interface IStrokePaletteProvider : IPaletteProvider
+    public interface IStrokePaletteProvider
     {
         Color? OverrideStrokeColor(RenderableSeries.IRenderableSeries rSeries, int index, IPointMetadata metadata);
     }
@@ -192,11 +203,11 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     {
         public double Minimum { get; set; }
         public double Maximum { get; set; }
-        public ObservableCollection<GradientStop> GradientStops { get; set; }
+        public ObservableCollection<GradientStop> GradientStops { get; set; } = new ObservableCollection<GradientStop>();
     }
 
     /// <summary>
-    /// A series placed on a surface. The renderer would call Draw with each frame's data; the
+    /// A series placed on a surface. The renderer would draw it with each frame's data; the
     /// stand-in draws nothing, so it never does.
     /// </summary>
     public abstract class BaseRenderableSeries : Control, IRenderableSeries
@@ -204,30 +215,36 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         public static readonly DependencyProperty DataSeriesProperty = DependencyProperty.Register(nameof(DataSeries), typeof(IDataSeries), typeof(BaseRenderableSeries));
 
         public IDataSeries DataSeries { get => (IDataSeries)GetValue(DataSeriesProperty); set => SetValue(DataSeriesProperty, value); }
-        public IPaletteProvider PaletteProvider { get; set; }
-        public IAxis YAxis { get; set; }
-        public IRenderPassData CurrentRenderPassData { get; set; }
-
-        public Visuals.ISciChartSurface GetParentSurface() => Parent as Visuals.ISciChartSurface;
-
-        public virtual HitTestInfo HitTest(Point rawPoint, double hitTestRadius, bool interpolate = false) => HitTestInfo.Empty;
-
-        protected virtual void Draw(IRenderContext2D renderContext, IRenderPassData renderPassData)
-        {
-        }
     }
 
     public class FastColumnRenderableSeries : BaseRenderableSeries
     {
-        protected override void Draw(IRenderContext2D renderContext, IRenderPassData renderPassData) => InternalDraw(renderContext, renderPassData);
+        public Visuals.SciChartSurface GetParentSurface() => Parent as Visuals.SciChartSurface;
 
         protected virtual void InternalDraw(IRenderContext2D renderContext, IRenderPassData renderPassData)
         {
         }
     }
 
+    public class FastUniformHeatmapRenderableSeries : BaseRenderableSeries
+    {
+        public HeatmapColorPalette ColorMap { get; set; }
+    }
+
     public class CustomRenderableSeries : BaseRenderableSeries
     {
+        /// <summary>
+        /// A fill or a stroke palette provider.
+        /// </summary>
+        public object PaletteProvider { get; set; }
+        public IAxisViewModel YAxis { get; set; }
+        public IRenderPassData CurrentRenderPassData { get; set; }
+
+        public virtual HitTestInfo HitTest(Point rawPoint, double hitTestRadius, bool interpolate = false) => HitTestInfo.Empty;
+
+        protected virtual void Draw(IRenderContext2D renderContext, IRenderPassData renderPassData)
+        {
+        }
     }
 }
 

@@ -30,8 +30,14 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
         /// </summary>
         protected override void ProcessTrace(SpectrumTrace trace)
         {
-            IntermodCompatibleFreqsMhz.Clear();
-            IntermodCompatibleFreqsMhz.Add(new IntermodCompatibleFreq(100000000));
+            // Runs on a worker thread: the list's changes are made under the lock that the window
+            // synchronizes the list's view with.
+            lock (IntermodCompatibleFreqsMhz)
+            {
+                IntermodCompatibleFreqsMhz.Clear();
+                IntermodCompatibleFreqsMhz.Add(new IntermodCompatibleFreq(100000000));
+            }
+
             SpectrumTraceIntermodChart.UpdateScanAmplitudes(trace.AmplitudesDbm, SpectrumAnalyzer.Settings.OffsetDb, trace.IsPartialTrace);
         }
 
@@ -76,7 +82,7 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
 
         /// <summary>
         /// Selecting this mode unlocks scan editing, so it is editable even if another mode left it
-        /// locked.
+        /// locked, and builds the chart for the analyzer's current frequencies.
         /// </summary>
         protected override void OnModeSelected()
         {
@@ -85,6 +91,7 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
 
             SpectrumAnalyzer.Settings.CanEditScanParameters = true;
             SpectrumAnalyzer.Settings.CanEditStepSize = true;
+            OnSpectrumAnalyzerFrequenciesChanged(SpectrumAnalyzer.FrequenciesHz, SpectrumAnalyzer.ReturnsPartialTraces);
         }
 
         protected override void OnModeDeselected()
