@@ -1,7 +1,9 @@
 // Stand-in for the Signal Hound BB60 API wrapper and a BB60C, which can't be had here. It holds
-// only the constants and calls that SignalHoundBbDevice makes. Configure calls keep what they are
-// given and answer errors where a BB60C can't do it (9 kHz - 6 GHz, RBW 10 Hz - 10 MHz, at most
-// MaxSweepBins bins a sweep); a fetch measures SimulatedAnalyzer over the configured bins.
+// only the constants and calls that SignalHoundBbDevice makes. The configure calls keep the
+// center, span, RBW and reference level and answer errors where a BB60C can't do it (9 kHz - 6 GHz,
+// RBW 10 Hz - 10 MHz, at most MaxSweepBins bins a sweep); their other arguments are not kept, and
+// bbConfigureAcquisition, bbConfigureGain and bbConfigureProcUnits ignore theirs. A fetch measures
+// SimulatedAnalyzer over the configured bins.
 using System;
 
 internal enum bbStatus

@@ -1,8 +1,10 @@
 // Stand-in for the Signal Hound SA44/SA124 API wrapper and an SA124B, which can't be had here.
 // It holds only the constants and calls that SignalHoundSaDevice makes, and uses the
-// saDeviceType that demosa.cs holds. Configure calls keep what they are given and answer errors
-// where an SA124B can't do it (100 kHz - 12.4 GHz, RBW 0.1 Hz - 250 kHz); a sweep measures
-// SimulatedAnalyzer over the configured points, one RBW apart.
+// saDeviceType that demosa.cs holds. The configure calls keep the center, span, RBW and reference
+// level and answer errors where an SA124B can't do it (100 kHz - 12.4 GHz, RBW 0.1 Hz - 250 kHz);
+// their other arguments are not kept, and saConfigAcquisition, saConfigRBWShape and
+// saConfigGainAtten ignore theirs. A sweep measures SimulatedAnalyzer over the configured points,
+// one RBW apart.
 using System;
 
 internal enum saStatus

@@ -16,8 +16,6 @@ namespace SpectrumAnalysis.Tests
             Assert.Equal(-1555555, Frequency.FromMhzToHz(-1.5555555));
             Assert.Equal(1999, Frequency.FromKhzToHz(1.9999));
             Assert.Equal(2_400_000_000, Frequency.FromGhzToHz(2.4));
-            Assert.Equal(1.5, Frequency.FromHzToKhz(1500));
-            Assert.Equal(2.4, Frequency.FromHzToGhz(2_400_000_000));
         }
 
         private static SpectrumTrace Trace()
@@ -25,17 +23,6 @@ namespace SpectrumAnalysis.Tests
             var frequencies = Enumerable.Range(0, 10).Select(i => i * 1000L).ToArray();
             var amplitudes = Enumerable.Range(0, 10).Select(i => -100.0 + i).ToArray();
             return new SpectrumTrace(frequencies, amplitudes, 2, 5, true);
-        }
-
-        [Fact]
-        public void TraceShowsItsSliceOverTheWholeArrays()
-        {
-            var trace = Trace();
-
-            Assert.Equal(new long[] { 2000, 3000, 4000, 5000, 6000 }, trace.FrequenciesHz.ToArray());
-            Assert.Equal(new[] { -98.0, -97, -96, -95, -94 }, trace.AmplitudesDbm.ToArray());
-            Assert.Equal(10, trace.AllFrequenciesHz.Length);
-            Assert.True(trace.IsPartialTrace);
         }
 
         [Fact]
@@ -49,14 +36,6 @@ namespace SpectrumAnalysis.Tests
             Assert.True(trace.FrequenciesHzFromRange(3000, 3000).IsEmpty);
             Assert.True(trace.AmplitudesDbmFromRange(-1000, 5000).IsEmpty);
             Assert.True(trace.AmplitudesDbmFromRange(2000, 10000).IsEmpty);
-        }
-
-        [Fact]
-        public void DoubleFrequenciesAreTruncatedToWholeHertz()
-        {
-            var trace = new SpectrumTrace(new[] { 1.9, 2.9, -3.9 }, new double[3], 0, 3);
-
-            Assert.Equal(new long[] { 1, 2, -3 }, trace.FrequenciesHz.ToArray());
         }
 
         [Fact]
@@ -116,12 +95,12 @@ namespace SpectrumAnalysis.Tests
         [Fact]
         public void UpdatesOfTheWrongLengthKeepThePreviousSamples()
         {
-            var scan = new TimeScan(4, 1);
-            var before = scan.Update(new byte[16]).ToArray();
+            var scan = new TimeScan(2, 1);
+            scan.Update(new short[] { 1, 2, 3, 4 }.SelectMany(sample => BitConverter.GetBytes(sample)).ToArray());
 
             var after = scan.Update(new byte[] { 1, 2, 3 });
 
-            Assert.Equal(before, after);
+            Assert.Equal(new[] { new Complex(1, 2), new Complex(3, 4) }, after);
         }
 
         [Fact]

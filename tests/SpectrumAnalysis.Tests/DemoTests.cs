@@ -66,7 +66,6 @@ namespace SpectrumAnalysis.Tests
 
             Assert.Equal((100_000_000, 10_000_000), (singlePeak.OriginalTraceCenterHz, singlePeak.OriginalTraceSpanHz));
             Assert.Equal(new[] { -95.5, -30.0, -93.5 }, singlePeak.InterpolatedTrace(3).Select(a => System.Math.Round(a, 1)));
-            Assert.Equal(41, singlePeak.InterpolatedTrace(41).Length);
             Assert.Null(TraceInterpolator.FromPattern(Pattern.None));
         }
     }

@@ -132,13 +132,10 @@ namespace SpectrumAnalysis.Devices.Demo
             // The interpolation spreads the readings from the first to the last point, so it needs two.
             var patternDbm = countInPattern > 1 ? pattern.InterpolatedTrace(countInPattern) : Array.Empty<double>();
             var amplitudesDbm = new double[frequenciesHz.Length];
-            lock (_random)
+            for (var i = 0; i < amplitudesDbm.Length; i++)
             {
-                for (var i = 0; i < amplitudesDbm.Length; i++)
-                {
-                    var inPattern = i - firstInPattern >= 0 && i - firstInPattern < patternDbm.Length;
-                    amplitudesDbm[i] = (inPattern ? patternDbm[i - firstInPattern] : NoiseFloorDbm) + (_random.NextDouble() - 0.5) * NoiseDb;
-                }
+                var inPattern = i - firstInPattern >= 0 && i - firstInPattern < patternDbm.Length;
+                amplitudesDbm[i] = (inPattern ? patternDbm[i - firstInPattern] : NoiseFloorDbm) + (_random.NextDouble() - 0.5) * NoiseDb;
             }
 
             _amplitudesDbm = amplitudesDbm;
