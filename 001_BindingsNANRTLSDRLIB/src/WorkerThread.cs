@@ -127,8 +127,8 @@ namespace Bindings_NAN_RTLSDRLIB
         }
 
         /// <summary>
-        /// Repeats RunOneDaq while it returns true; any exception ends the loop silently. The
-        /// finally resets the flags so Launch can start a fresh thread.
+        /// Repeats RunOneDaq while it returns true and no abort is asked for; any exception ends the
+        /// loop silently. The finally resets the flags so Launch can start a fresh thread.
         /// </summary>
         public void AlwaysRunningThreadProc_RtlSdr()
         {
@@ -147,7 +147,7 @@ namespace Bindings_NAN_RTLSDRLIB
                 {
                     do
                     {
-                    } while (RunOneDaq());
+                    } while (!AbortDAQThread && RunOneDaq());
                 }
                 catch (Exception ex1)
                 {}
@@ -346,7 +346,7 @@ namespace Bindings_NAN_RTLSDRLIB
 
         //-------------------FILTER-3-------------------------------
 
-        private static int ValleyHeightRHS(int[] aiAmplitudes_dBm, int iIndex, int iLastIndex)
+        private static int ValleyHeightRHS(int[] aiAmplitudes_dBm, int iIndex, int iLastIndex, int iBaseline_dBm)
         {
             int iHeightRHS = 0;
             int ii = iIndex + 1;
@@ -355,7 +355,7 @@ namespace Bindings_NAN_RTLSDRLIB
             while (ii <= iLastIndex)
             {
                 // Is 'ii' Less Than The Baseline? If so, keep iterating, to find the height of the 'valley'
-                if (aiAmplitudes_dBm[ii] > -85 || aiAmplitudes_dBm[ii] < aiAmplitudes_dBm[iIndexPrev])
+                if (aiAmplitudes_dBm[ii] > iBaseline_dBm || aiAmplitudes_dBm[ii] < aiAmplitudes_dBm[iIndexPrev])
                 {
                     break;
                 }
@@ -371,7 +371,7 @@ namespace Bindings_NAN_RTLSDRLIB
         /// <summary>
         /// Mirror of ValleyHeightRHS, walking left down to index 0.
         /// </summary>
-        private static int ValleyHeightLHS(int[] aiAmplitudes_dBm, int iIndex)
+        private static int ValleyHeightLHS(int[] aiAmplitudes_dBm, int iIndex, int iBaseline_dBm)
         {
             int iHeightLHS = 0;
             int ii = iIndex - 1;
@@ -380,7 +380,7 @@ namespace Bindings_NAN_RTLSDRLIB
             while (ii >= 0)
             {
                 // Is 'ii' Less Than The Baseline? If so, keep iterating, to find the height of the 'valley'
-                if (aiAmplitudes_dBm[ii] > -85 || aiAmplitudes_dBm[ii] < aiAmplitudes_dBm[iIndexPrev])
+                if (aiAmplitudes_dBm[ii] > iBaseline_dBm || aiAmplitudes_dBm[ii] < aiAmplitudes_dBm[iIndexPrev])
                 {
                     break;
                 }
@@ -405,8 +405,8 @@ namespace Bindings_NAN_RTLSDRLIB
                 return false;
             }
 
-            iHeightLHS = ValleyHeightLHS(aiAmplitudes_dBm, iIndex);
-            iHeightRHS = ValleyHeightRHS(aiAmplitudes_dBm, iIndex, iInputLength - 1);
+            iHeightLHS = ValleyHeightLHS(aiAmplitudes_dBm, iIndex, iBaseline_dBm);
+            iHeightRHS = ValleyHeightRHS(aiAmplitudes_dBm, iIndex, iInputLength - 1, iBaseline_dBm);
 
             if (iHeightLHS >= s_iMIN_VALLEY_HEIGHT && iHeightRHS >= s_iMIN_VALLEY_HEIGHT)
             {
@@ -613,14 +613,14 @@ namespace Bindings_NAN_RTLSDRLIB
                             // Tell the 'while' loop we've found the notch.
                             bFoundPeak = true;
 
-                            // Don't record it if we don't have room.
-                            if (iFoundInvertedPeaks < iMaxInvertedPeaks - 1)
+                            // Don't record or count it if we don't have room.
+                            if (iFoundInvertedPeaks < iMaxInvertedPeaks)
                             {
                                 aiIndices_InvertedPeaks[iFoundInvertedPeaks] = iLowestIndex;
-                            }
 
-                            // Increment the number of found notches in the loop.
-                            iFoundInvertedPeaks++;
+                                // Increment the number of found notches in the loop.
+                                iFoundInvertedPeaks++;
+                            }
                         }
                     }
 
