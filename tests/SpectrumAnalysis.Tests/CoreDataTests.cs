@@ -90,6 +90,9 @@ namespace SpectrumAnalysis.Tests
             var rtlSdr = new TimeScan(SampleCount, 128);
             rtlSdr.UpdateRtlSdr(Tone(100).SelectMany(s => new[] { (byte)(s.i + 127), (byte)(s.q + 127) }).ToArray());
             Assert.Equal(shiftedBin, PeakBin(rtlSdr.CalculateFrequencyDomainAmplitudes()));
+
+            var offset = rtlSdr.UpdateRtlSdr(Enumerable.Repeat(new byte[] { 160, 100 }, SampleCount).SelectMany(pair => pair).ToArray());
+            Assert.All(offset, sample => Assert.Equal(0, sample.Magnitude, 9));
         }
 
         [Fact]

@@ -132,7 +132,8 @@ namespace SpectrumAnalysis.Core.Data.Scanning
                 dc += data[i];
             }
 
-            dc /= data.Count;
+            // The mean of the I values at the even indices.
+            dc /= (data.Count + 1) / 2;
             if (dc == 0)
             {
                 return;
@@ -147,20 +148,19 @@ namespace SpectrumAnalysis.Core.Data.Scanning
         private static void RemoveDc2(IList<double> data)
         {
             var dc = 0d;
-            // The bound of Count - 1 skips the last odd index, so with an even count the final Q
-            // value is neither summed nor corrected.
-            for (var i = 1; i < data.Count - 1; i += 2)
+            for (var i = 1; i < data.Count; i += 2)
             {
                 dc += data[i];
             }
 
-            dc /= data.Count - 1;
+            // The mean of the Q values at the odd indices.
+            dc /= data.Count / 2;
             if (dc == 0)
             {
                 return;
             }
 
-            for (var i = 1; i < data.Count - 1; i += 2)
+            for (var i = 1; i < data.Count; i += 2)
             {
                 data[i] -= dc;
             }
