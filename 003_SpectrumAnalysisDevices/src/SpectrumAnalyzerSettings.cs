@@ -96,14 +96,16 @@ namespace SpectrumAnalysis.Devices
                 NotifyPropertyChanged(nameof(SpanDisplay));
                 NotifyPropertyChanged(nameof(StartFreqDisplay));
                 NotifyPropertyChanged(nameof(StopFreqDisplay));
+                NotifyPropertyChanged(nameof(DataPoints));
             }
         }
 
         /// <summary>
         /// Setting start keeps stop and recomputes center and span. If start is above stop, the
         /// span becomes negative. Example: start 90 MHz, stop 110 MHz gives center 100 MHz and span
-        /// 20 MHz.
+        /// 20 MHz. Start and stop are not saved: center and span restore them, odd span included.
         /// </summary>
+        [JsonIgnore]
         public long StartFreqHz
         {
             get => _startFreqHz;
@@ -116,9 +118,11 @@ namespace SpectrumAnalysis.Devices
                 NotifyPropertyChanged(nameof(StartFreqDisplay));
                 NotifyPropertyChanged(nameof(CenterFreqDisplay));
                 NotifyPropertyChanged(nameof(SpanDisplay));
+                NotifyPropertyChanged(nameof(DataPoints));
             }
         }
 
+        [JsonIgnore]
         public long StopFreqHz
         {
             get => _stopFreqHz;
@@ -131,6 +135,7 @@ namespace SpectrumAnalysis.Devices
                 NotifyPropertyChanged(nameof(StopFreqDisplay));
                 NotifyPropertyChanged(nameof(CenterFreqDisplay));
                 NotifyPropertyChanged(nameof(SpanDisplay));
+                NotifyPropertyChanged(nameof(DataPoints));
             }
         }
 
@@ -142,6 +147,7 @@ namespace SpectrumAnalysis.Devices
                 _rbwHz = value;
                 NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(RbwDisplay));
+                NotifyPropertyChanged(nameof(DataPoints));
             }
         }
 

@@ -66,6 +66,8 @@ namespace RFExplorerCommunicator
             PortConnected = port == "COM3";
         }
 
+        public void ClosePort() => PortConnected = false;
+
         public bool IsFirmwareSameOrNewer(double version) => FirmwareVersion >= version;
 
         public void SendCommand_ScreenOFF()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using RFExplorerCommunicator;
@@ -57,8 +58,11 @@ namespace SpectrumAnalysis.Tests
         public void SwitchingBoardsReloadsThatBoardsSettings()
         {
             Assert.True(Analyzer.TryTune(433_000_000, 10_000_000, 0, true));
+            var changed = new List<string>();
+            Analyzer.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
             Settings.ActiveBoard = Settings.ExpansionBoard;
+            Assert.Contains(nameof(Analyzer.Settings), changed);
             Assert.Equal("RF_Explorer_2400_PLUS", Analyzer.ModelName);
             Assert.Equal(2_350_000_000, Analyzer.MinimumFrequencyHz);
             Assert.Equal(2_400_000_000, Settings.CenterFreqHz);
@@ -105,6 +109,9 @@ namespace SpectrumAnalysis.Tests
             var down = RfExplorerScan.WithSubscans(100_000_000, 20_000_000, 100_000, 0, 111_000_000);
             Assert.Equal((90_000_000, 110_000_000, 201), (down.FrequenciesHz[0], down.FrequenciesHz[^1], down.FrequenciesHz.Length));
             Assert.Equal((87_700_000L, 98_800_000L, 0), down.NextStartStopMhz());
+
+            var belowTheTop = RfExplorerScan.WithSubscans(100_000_000, 20_000_000, 100_000, 0, 112_250_000);
+            Assert.Equal((87_700_000L, 98_800_000L, 0), belowTheTop.NextStartStopMhz());
 
             var stretched = RfExplorerScan.WithSubscans(100_000_000, 20_000_000, 100_000, 89_000_000, 111_000_000);
             Assert.Equal((90_000_000, 110_000_000, 224), (stretched.FrequenciesHz[0], stretched.FrequenciesHz[^1], stretched.FrequenciesHz.Length));

@@ -86,6 +86,9 @@ namespace SpectrumAnalysis.Tests
             using var next = new RtlSdrDevice();
             Assert.True(next.TryConnect());
             Assert.Equal(423_000_000, next.FrequenciesHz[0]);
+
+            next.Settings.CenterFreqHz = 433_500_000;
+            Assert.Equal((423_500_000, 443_500_000), (next.FrequenciesHz[0], next.FrequenciesHz[^1]));
         }
     }
 }

@@ -79,6 +79,8 @@ namespace SpectrumAnalysis.Devices.RFExplorer
                     }
                     catch (TimeoutException)
                     {
+                        // The device kept its board, so the selection goes back to it.
+                        _settings.ActiveBoard = _rfe.ExpansionBoardActive ? _settings.ExpansionBoard : _settings.MainBoard;
                     }
 
                     break;
@@ -179,7 +181,7 @@ namespace SpectrumAnalysis.Devices.RFExplorer
             else _settings = newSettings;
 
             _settings.PropertyChanged += Settings_PropertyChanged;
-            NotifyPropertyChanged(nameof(SpectrumAnalyzerSettings));
+            NotifyPropertyChanged(nameof(Settings));
         }
 
         public override void Disconnect()
@@ -340,6 +342,7 @@ namespace SpectrumAnalysis.Devices.RFExplorer
             }
             catch (TimeoutException)
             {
+                rfe.ClosePort();
                 return false;
             }
 

@@ -90,22 +90,14 @@ namespace SpectrumAnalysis.Devices.RFExplorer
             var endHz = centerFreqHz + spanHz / 2;
             // One sweep covers 111 steps, since its first and last points both lie on the grid.
             var subscanStepHz = stepHz * (PointsPerSweep - 1);
-            var firstScan = startHz;
-            while (firstScan < endHz)
-            {
-                firstScan += subscanStepHz;
-            }
-
-            var lastScan = endHz;
-            while (lastScan > startHz)
-            {
-                lastScan -= subscanStepHz;
-            }
-
             // Example: a 20 MHz span with stepHz 100 kHz covers 11.1 MHz per sweep, so 2 sweeps
             // give 224 points.
             var steps = (int)Math.Ceiling((double)spanHz / subscanStepHz);
             var fixedFrequencies = new long[steps * PointsPerSweep];
+            // Each block starts one step after the previous one ends, so the grid spans
+            // Length - 1 steps from whichever end it runs from.
+            var firstScan = startHz + (fixedFrequencies.Length - 1) * stepHz;
+            var lastScan = endHz - (fixedFrequencies.Length - 1) * stepHz;
             // The grid normally runs upward from startHz. If that would pass maxFreqHz, it runs
             // downward from endHz instead. If that would fall below minFreqHz too, the step is
             // stretched so the grid fits exactly from startHz to endHz.

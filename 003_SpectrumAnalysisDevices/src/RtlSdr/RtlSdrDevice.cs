@@ -105,6 +105,7 @@ namespace SpectrumAnalysis.Devices.RtlSdr
                 _settings = LoadLastSettings<SpectrumAnalyzerSettings>(ModelName) ?? LoadDefaultSettings<SpectrumAnalyzerSettings>(ModelName);
                 if (_settings == null)
                 {
+                    PInvoke_NanRtlLib.nanrtl_Close();
                     IsConnected = false;
                     return false;
                 }
@@ -115,6 +116,7 @@ namespace SpectrumAnalysis.Devices.RtlSdr
                             ? DefaultResolutionBandwidthHz(_settings.CenterFreqHz, _settings.SpanHz)
                             : _settings.RbwHz) != TuneResults.Success)
                 {
+                    PInvoke_NanRtlLib.nanrtl_Close();
                     IsConnected = false;
                     return false;
                 }
@@ -172,9 +174,9 @@ namespace SpectrumAnalysis.Devices.RtlSdr
             _unmanagedInterop.ReceivedSubscan = false;
 
 
-            // Internally operating in MHz
-            this._startFrequencyMhz = (Frequency.FromHzToMhz(centerFrequencyHz - (bandwidthHz / 2)));
-            this._stopFrequencyMhz = (Frequency.FromHzToMhz(centerFrequencyHz + (bandwidthHz / 2)));
+            // Internally operating in whole MHz, widened outward so the requested range is swept
+            this._startFrequencyMhz = Math.Floor(Frequency.FromHzToMhz(centerFrequencyHz - (bandwidthHz / 2)));
+            this._stopFrequencyMhz = Math.Ceiling(Frequency.FromHzToMhz(centerFrequencyHz + (bandwidthHz / 2)));
 
 
             PInvoke_NanRtlLib.nanrtl_StartDaqThread
@@ -257,6 +259,7 @@ namespace SpectrumAnalysis.Devices.RtlSdr
                     arr[foo] = Bindings_NAN_RTLSDRLIB.DeviceRTLSDR.SimpleBucketResults_Current.SignalStrengths_dBm[foo];
                 }
 
+                _amplitudesDbm = arr;
                 var trace = new SpectrumTrace(_frequenciesHz, arr, _startIndex, _length);
                 return trace;
             }

@@ -72,6 +72,7 @@ public class SignalHoundBbDevice : SpectrumAnalyzer
         
         if (proc != bbStatus.bbNoError)
         {
+            bb_api.bbCloseDevice(_deviceId);
             IsConnected = false;
             return false;
         }
@@ -82,6 +83,7 @@ public class SignalHoundBbDevice : SpectrumAnalyzer
 
         if (_settings is null)
         {
+            bb_api.bbCloseDevice(_deviceId);
             IsConnected = false;
             return false;
         }
@@ -93,6 +95,7 @@ public class SignalHoundBbDevice : SpectrumAnalyzer
 
         if (tuneResult != TuneResults.Success)
         {
+            bb_api.bbCloseDevice(_deviceId);
             IsConnected = false;
             return false;
         }

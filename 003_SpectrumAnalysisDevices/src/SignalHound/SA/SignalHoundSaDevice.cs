@@ -97,6 +97,7 @@ public class SignalHoundSaDevice : SpectrumAnalyzer
                 ModelName = ModelNameSa124;
                 break;
             default:
+                sa_api.saCloseDevice(_deviceId);
                 return false;
         }
 
@@ -109,6 +110,7 @@ public class SignalHoundSaDevice : SpectrumAnalyzer
 
         if (status != saStatus.saNoError)
         {
+            sa_api.saCloseDevice(_deviceId);
             return false;
         }
 
@@ -118,6 +120,7 @@ public class SignalHoundSaDevice : SpectrumAnalyzer
 
         if (_settings is null)
         {
+            sa_api.saCloseDevice(_deviceId);
             return false;
         }
 
@@ -130,6 +133,7 @@ public class SignalHoundSaDevice : SpectrumAnalyzer
 
         if (tuneResult != TuneResults.Success)
         {
+            sa_api.saCloseDevice(_deviceId);
             return false;
         }
 
