@@ -151,10 +151,6 @@ namespace SciChart.Charting.Model.DataSeries
         public IList<TY> YValues { get; } = new List<TY>();
         public IList<TZ> ZValues { get; } = new List<TZ>();
     }
-
-    public class XyzDataSeries<T> : XyzDataSeries<T, T, T> where T : IComparable
-    {
-    }
 }
 
 namespace SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries

@@ -52,7 +52,9 @@ public sealed class AsyncCommand : IAsyncCommand
             }
             finally
             {
+                // Raised here too, so controls are enabled again when the action throws.
                 _isExecuting = false;
+                RaiseCanExecuteChanged();
             }
         }
 

@@ -30,7 +30,7 @@ public class FrequencyToStringConverter : IValueConverter
         {
             // An empty or cleared box writes back zero, which is the counterpart of showing zero
             // as empty.
-            return 0;
+            return 0d;
         }
 
         // While the user is still typing a fraction, as in "12." or "12.50", the source is left
@@ -45,8 +45,8 @@ public class FrequencyToStringConverter : IValueConverter
             return Binding.DoNothing;
         }
 
-        // Parses with the current thread culture rather than the binding culture, and input that
-        // fails to parse leaves the source unchanged.
-        return double.TryParse((string)value, out var result) ? result : Binding.DoNothing;
+        // Parses with the invariant culture that Convert writes with, and input that fails to parse
+        // leaves the source unchanged.
+        return double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : Binding.DoNothing;
     }
 }

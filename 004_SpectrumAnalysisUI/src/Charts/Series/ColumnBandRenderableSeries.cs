@@ -76,7 +76,7 @@ namespace SpectrumAnalysis.UI.Charts.Series
             double xDataValue = xCalc.GetDataValue(rawPoint.X);
             double yDataValue = yCalc.GetDataValue(rawPoint.Y);
 
-            if (!(DataSeries is XyzDataSeries<double> dataSeries))
+            if (!(DataSeries is XyzDataSeries<double, double, double> dataSeries))
             {
                 return HitTestInfo.Empty;
             }

@@ -165,12 +165,13 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
         #region Method Implementations
 
         /// <summary>
-        /// Rebuilds the buffer for a new frequency list and throws away all density history. An
-        /// empty list returns early and keeps the previous series.
+        /// Rebuilds the buffer for a new frequency list and throws away all density history. A list
+        /// of fewer than two frequencies has no step, so it returns early and keeps the previous
+        /// series.
         /// </summary>
         public override void RecreateChartData(ReadOnlySpan<long> frequenciesHz, bool expectPartialTraces)
         {
-            if (frequenciesHz == null || frequenciesHz.Length == 0)
+            if (frequenciesHz == null || frequenciesHz.Length < 2)
                 return;
 
             // Recreate the data series
@@ -291,8 +292,8 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
 
                         // The fade runs after this column's increments, so a repeated hit at the
                         // centre nets +15 per scan. Every increment is a multiple of 5, which
-                        // keeps cells from dropping below zero. This loop covers rows 0 to 134.
-                        for (var row = 0; row < MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
+                        // keeps cells from dropping below zero. This loop covers rows 0 to 135.
+                        for (var row = 0; row <= MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
                         {
                             if (_densityHeatmapBuffer[row, frequencyIndex] > 0)
                                 _densityHeatmapBuffer[row, frequencyIndex] -= DensityDecrement;
@@ -331,7 +332,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
                         IncrementPointInHeatmapBuffer(heatmapValueStart - 1, frequencyIndex, 10);
                         IncrementPointInHeatmapBuffer(heatmapValueStart - 1, frequencyIndex + 1, 10);
 
-                        for (var row = 0; row < MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
+                        for (var row = 0; row <= MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
                         {
                             if (_densityHeatmapBuffer[row, frequencyIndex] > 0)
                                 _densityHeatmapBuffer[row, frequencyIndex] -= DensityDecrement;
@@ -378,7 +379,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
                         IncrementPointInHeatmapBuffer(heatmapValueStart + 1, frequencyIndex, 10);
                         IncrementPointInHeatmapBuffer(heatmapValueStart - 1, frequencyIndex, 10);
 
-                        for (var row = 0; row < MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
+                        for (var row = 0; row <= MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
                         {
                             if (_densityHeatmapBuffer[row, frequencyIndex] > 0)
                                 _densityHeatmapBuffer[row, frequencyIndex] -= DensityDecrement;
@@ -407,7 +408,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
                         IncrementPointInHeatmapBuffer(heatmapValueStart + 1, frequencyIndex, 10);
                         IncrementPointInHeatmapBuffer(heatmapValueStart - 1, frequencyIndex, 10);
 
-                        for (var row = 0; row < MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
+                        for (var row = 0; row <= MaximumAmplitudeDbm - MinimumAmplitudeDbm; row++)
                         {
                             if (_densityHeatmapBuffer[row, frequencyIndex] > 0)
                                 _densityHeatmapBuffer[row, frequencyIndex] -= DensityDecrement;

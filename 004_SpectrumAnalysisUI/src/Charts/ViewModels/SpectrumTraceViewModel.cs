@@ -592,11 +592,11 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
         private DoubleRange SeriesValueRange()
         {
             // The range spans the lowest min-trace value to the highest max-trace value. Before
-            // any sweep this is 5 to -140, an inverted range.
+            // any sweep the traces hold 5 and -140, so the lower of the two comes first.
             var min = (double)MinTraceLineSeries.YMin;
             var max = (double)MaxTraceLineSeries.YMax;
 
-            return new DoubleRange(min, max);
+            return new DoubleRange(Math.Min(min, max), Math.Max(min, max));
         }
     }
 }

@@ -113,7 +113,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
         /// </summary>
         public override void RecreateChartData(ReadOnlySpan<long> frequenciesHz, bool expectPartialTraces)
         {
-            if (frequenciesHz == null)
+            if (frequenciesHz == null || frequenciesHz.Length == 0)
             {
                 return;
             }
@@ -135,7 +135,6 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
                 return;
             }
 
-            // An empty span gets past the null check and fails here on the first element.
             var frequencies = new DoubleRange(Frequency.FromHzToMhz(frequenciesHz[0]), Frequency.FromHzToMhz(frequenciesHz[frequenciesHz.Length - 1]));
             // The limit is set before the range so that the new visible range falls inside the
             // allowed one.

@@ -222,7 +222,8 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
 
         public override void RecreateChartData(ReadOnlySpan<long> frequenciesHz, bool expectPartialTraces)
         {
-            if (frequenciesHz == null || frequenciesHz.Length == 0)
+            // Fewer than two frequencies give no step, so the previous series is kept.
+            if (frequenciesHz == null || frequenciesHz.Length < 2)
             {
                 return;
             }
@@ -246,7 +247,7 @@ namespace SpectrumAnalysis.UI.Charts.ViewModels
 
                 var xStart = Frequency.FromHzToMhz(frequenciesHz[0]); // in MHz
                 // The step is taken from the first two frequencies, so the spacing has to be
-                // uniform, and a single frequency fails here.
+                // uniform.
                 var xStep = Frequency.FromHzToMhz(frequenciesHz[1] - frequenciesHz[0]);
                 _waterfallHeatmapSeries = new UniformHeatmapDataSeries<double, int, double>(_waterfallHeatmapBuffer, xStart, xStep, 0, 1)
                 {

@@ -127,8 +127,8 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
             }
 
             // ProcessTrace runs on a thread-pool thread, not the UI thread. The loop drains what
-            // is buffered, then waits, and ends once the writer completes. Any exception also ends
-            // it silently.
+            // is buffered, then waits, and ends once the writer completes. Any other exception ends
+            // it and stops the scan, so the writer is not left waiting on a full channel.
             return Task.Run(async () =>
             {
                 try
@@ -151,7 +151,7 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
                 }
                 catch
                 {
-                    // ignored
+                    Stop();
                 }
             });
         }

@@ -302,9 +302,8 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
             {
                 var filename = fileInfo.FullName;
                 var jsonString = File.ReadAllText(filename);
-                // A file holding the JSON literal null deserializes to null.
-                // LoadDefaultMonitoredBands checks for that case.
-                return JsonSerializer.Deserialize<List<T>>(jsonString);
+                // A file holding the JSON literal null deserializes to null, read as no bands.
+                return JsonSerializer.Deserialize<List<T>>(jsonString) ?? Enumerable.Empty<T>();
             }
             catch
             {

@@ -61,12 +61,12 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
             // stay hidden.
             SelectedTabbedChart = TabbedCharts[0];
             // Export stays disabled until a scan has started since the last frequency change, and
-            // every file command is disabled while scanning.
-            FileCommands.Add(new MenuCommand(new RelayCommand(param => AddReferenceTrace(), param => !SpectrumAnalyzer.IsScanning),
+            // every file command is disabled while scanning or without an analyzer.
+            FileCommands.Add(new MenuCommand(new RelayCommand(param => AddReferenceTrace(), param => SpectrumAnalyzer?.IsScanning == false),
                 "Add Reference Trace..."));
-            FileCommands.Add(new MenuCommand(new RelayCommand(param => ExportLastTrace(), param => _receivedTrace && !SpectrumAnalyzer.IsScanning),
+            FileCommands.Add(new MenuCommand(new RelayCommand(param => ExportLastTrace(), param => _receivedTrace && SpectrumAnalyzer?.IsScanning == false),
                 "Export Last Trace..."));
-            FileCommands.Add(new MenuCommand(new RelayCommand(param => ExportMaxTrace(), param => _receivedTrace && !SpectrumAnalyzer.IsScanning),
+            FileCommands.Add(new MenuCommand(new RelayCommand(param => ExportMaxTrace(), param => _receivedTrace && SpectrumAnalyzer?.IsScanning == false),
                 "Export Max Trace..."));
             _areChartControlsVisible = true;
             // The command parameter must be a bool, usually the checked state of the menu item.
@@ -210,9 +210,9 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
                 _ = MessageBox.Show("Data in the reference trace must be sorted from lowest to highest frequency",
                     Properties.SpectrumAnalysis.AddReferenceTraceErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _ = MessageBox.Show("",
+                _ = MessageBox.Show(ex.Message,
                     Properties.SpectrumAnalysis.AddReferenceTraceErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -288,7 +288,7 @@ namespace SpectrumAnalysis.UI.Modes.ViewModels
             PrimaryChart?.RemoveReferenceTrace();
             if (!FileCommands.IsEmpty())
             {
-                FileCommands[0] = new MenuCommand(new RelayCommand(param => AddReferenceTrace()), "Add Reference Trace");
+                FileCommands[0] = new MenuCommand(new RelayCommand(param => AddReferenceTrace(), param => SpectrumAnalyzer?.IsScanning == false), "Add Reference Trace");
             }
         }
         #endregion
