@@ -162,6 +162,7 @@ namespace SpectrumAnalysis.Devices
         }
 
         // best practice is to write derived properties e.g. DataPoints in getters to maintain an identical copy without set logic
+        // Example: span 1 MHz with RBW 10 kHz gives 101 points. RBW 0 gives 0 points.
         [JsonIgnore] public long DataPoints => _rbwHz > 0 ? _spanHz / _rbwHz + 1 : 0;
 
         public FrequencyUnit CenterFreqDisplayUnit
@@ -430,8 +431,6 @@ namespace SpectrumAnalysis.Devices
             CenterFreqHz = centerFreqHz;
             SpanHz = spanHz;
             RbwHz = rbwHz;
-            // Example: span 1 MHz with RBW 10 kHz gives 101 points. RBW 0 gives 0 points.
-            NotifyPropertyChanged(nameof(DataPoints));
         }
 
         /// <summary>

@@ -46,21 +46,23 @@ public sealed class AsyncCommand : IAsyncCommand
                 _isExecuting = true;
                 RaiseCanExecuteChanged();
 
-                // Resumes on the captured context so that the finally block and the notification
-                // after it run on the UI thread.
+                // Resumes on the captured context so that the finally block and its notification
+                // run on the UI thread.
                 await _execute().ConfigureAwait(true);
             }
             finally
             {
-                // Raised here too, so controls are enabled again when the action throws.
+                // Raised in the finally, so controls are enabled again when the action throws.
                 _isExecuting = false;
                 RaiseCanExecuteChanged();
             }
         }
-
-        // Raised even when the command could not execute, so listeners always re-query after an
-        // attempt.
-        RaiseCanExecuteChanged();
+        else
+        {
+            // Raised even when the command could not execute, so listeners always re-query after
+            // an attempt.
+            RaiseCanExecuteChanged();
+        }
     }
 
     public void RaiseCanExecuteChanged()
